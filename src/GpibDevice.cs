@@ -10,7 +10,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 	/// use.
 	/// </summary>
 	[XmlRootAttribute("GpibDevice", Namespace = "Agilent.B1500.Instrumentation.Bus")]
-	public class GpibDevice : AutoMarshalByRefObject, IGpibDevice
+	public class GpibDevice : AutoMarshalByRefObject, IGpibDevice, IDevice
 	{
 		#region constructors / destructor
 		/// <summary>

@@ -425,6 +425,21 @@ namespace Agilent.B1500.Instrumentation.Bus
 		public const int I_TERM_MAXCNT = 1 ;
 		public const int I_TERM_CHR = 2 ;
 		public const int I_TERM_END = 4 ;
+		public const int NoError = I_ERR_NOERROR ;
+		public const int IOTimeOut = I_ERR_TIMEOUT ;
+		/// <summary>iread が読み込みを終えた理由 (reason のビット)．</summary>
+		public class IORC
+		{
+			public const int IORCompletedDueToReceivingMaximumNumberOfBytesWithoutEndOfSourceString = I_TERM_MAXCNT ;
+			public const int IORComplatedDueToReceivingEndOfSourceString = I_TERM_CHR ;
+			public const int IORComplatedDueToReceivingCharacterContainingEOI = I_TERM_END ;
+		}
+		/// <summary>status byte のビット．</summary>
+		public class STB
+		{
+			/// <summary>request service (RQS) ビット．</summary>
+			public const int Requesting = 0x40 ;
+		}
 		/// <summary>エラー文字列バッファのサイズ．</summary>
 		public const int ErrStrBufSize = 4096 ;
 

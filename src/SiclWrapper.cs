@@ -426,8 +426,6 @@ namespace Agilent.B1500.Instrumentation.Bus
   #endregion
 
   #region event definition
-  public delegate void SrqEventHandler( object sender, SrqEventArgs e );
-
   public class SrqEventArgs : EventArgs {
     public SrqEventArgs( byte statusByte ) {
       this.statusByte = statusByte;
