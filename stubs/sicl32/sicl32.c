@@ -1,0 +1,355 @@
+/*
+ * Stand-in for the vendor's SICL driver library (sicl32.dll), which no machine here has.
+ * It simulates the interfaces gpib0, usb0 and lan and the instruments on them, and exports
+ * only the calls that SiclMarshaling makes, with its signatures and codes.
+ *
+ * The devices present are the SICL addresses listed in the environment variable SICL_DEVICES,
+ * separated by ';' (for example "gpib0,17;usb0[0x0957::0x1234::MY01::0];lan[localhost]:inst0").
+ * A present device is a loopback: what is written to it is queued as its reply.
+ */
+#include <pthread.h>
+#include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+
+#define I_ERR_NOERROR 0
+#define I_ERR_BADID 1
+#define I_ERR_BADADDR 2
+#define I_ERR_NOTSUPP 3
+#define I_ERR_NOMEM 4
+#define I_ERR_INVLU 5
+#define I_ERR_TIMEOUT 15
+#define I_TERM_MAXCNT 1
+#define I_TERM_CHR 2
+#define I_TERM_END 4
+
+#define STB_MAV 0x10
+#define STB_RQS 0x40
+#define MAX_SESSIONS 1024
+
+typedef void (*srq_handler)(void);
+
+/* Laid out exactly as SiclMarshaling.lu_info. */
+struct lu_info {
+	int logical_unit;
+	char symname[32];
+	char cardname[32];
+	int filler;
+	int intftype;
+	int location;
+	int busaddr;
+	void *hwarg[16];
+	char visaname[32];
+	int flags;
+	int filler2[3];
+};
+
+struct interface {
+	const char *name;
+	const char *visaname;
+	const char *cardname;
+	int logical_unit;
+};
+
+static const struct interface interfaces[] = {
+	{ "gpib0", "GPIB0", "Simulated GPIB card", 7 },
+	{ "usb0", "USB0", "Simulated USB-488 card", 2 },
+	{ "lan", "TCPIP0", "Simulated LAN client", 30 },
+};
+#define INTERFACE_COUNT ((int) (sizeof(interfaces) / sizeof(interfaces[0])))
+
+struct device {
+	char *address;
+	int present;
+	int srq;
+	unsigned char *reply;
+	unsigned int replylen;
+	struct device *next;
+};
+
+struct session {
+	int used;
+	int interface;
+	struct device *device; /* NULL for an interface session */
+	int timeout;
+	srq_handler handler;
+};
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static struct session sessions[MAX_SESSIONS];
+static struct device *devices;
+static __thread int last_error;
+
+static int fail(int code)
+{
+	last_error = code;
+	return code;
+}
+
+/* The session of an id, or NULL; call with the lock held. */
+static struct session *find(int id)
+{
+	if (id < 1 || id > MAX_SESSIONS || !sessions[id - 1].used)
+		return NULL;
+	return &sessions[id - 1];
+}
+
+/* The device session of an id, or NULL with *err set; call with the lock held. */
+static struct session *find_device(int id, int *err)
+{
+	struct session *s = find(id);
+	*err = s == NULL ? I_ERR_BADID : s->device == NULL ? I_ERR_NOTSUPP : I_ERR_NOERROR;
+	return *err ? NULL : s;
+}
+
+static int listed(const char *address)
+{
+	const char *list = getenv("SICL_DEVICES");
+	size_t len = strlen(address);
+	while (list != NULL && *list) {
+		const char *end = strchr(list, ';');
+		size_t n = end ? (size_t) (end - list) : strlen(list);
+		if (n == len && strncasecmp(list, address, len) == 0)
+			return 1;
+		list = end ? end + 1 : NULL;
+	}
+	return 0;
+}
+
+/* The state of the device at an address, made on first use; call with the lock held. */
+static struct device *device_at(const char *address)
+{
+	struct device *d;
+	for (d = devices; d != NULL; d = d->next)
+		if (strcasecmp(d->address, address) == 0)
+			return d;
+	d = calloc(1, sizeof(*d));
+	if (d == NULL || (d->address = strdup(address)) == NULL) {
+		free(d);
+		return NULL;
+	}
+	d->present = listed(address);
+	d->next = devices;
+	devices = d;
+	return d;
+}
+
+int iopen(const char *addr)
+{
+	int i, id, intf = -1, err = I_ERR_NOERROR;
+	size_t n;
+	struct device *d = NULL;
+	for (i = 0; i < INTERFACE_COUNT; i++) {
+		n = strlen(interfaces[i].name);
+		if (strncasecmp(addr, interfaces[i].name, n) == 0 && strchr(",[", addr[n]) != NULL) {
+			intf = i;
+			break;
+		}
+	}
+	if (intf < 0)
+		return fail(I_ERR_BADADDR), 0;
+	pthread_mutex_lock(&lock);
+	for (id = 1; id <= MAX_SESSIONS && sessions[id - 1].used; id++)
+		;
+	if (id > MAX_SESSIONS || (addr[n] != '\0' && (d = device_at(addr)) == NULL))
+		err = I_ERR_NOMEM;
+	else
+		sessions[id - 1] = (struct session) { 1, intf, d, 10000, NULL };
+	pthread_mutex_unlock(&lock);
+	return err ? (fail(err), 0) : id;
+}
+
+int iclose(int id)
+{
+	int err = I_ERR_NOERROR;
+	pthread_mutex_lock(&lock);
+	if (find(id) == NULL)
+		err = I_ERR_BADID;
+	else
+		sessions[id - 1].used = 0;
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int iwrite(int id, const unsigned char *buf, unsigned int datalen, int endi, unsigned int *actualcnt)
+{
+	int i, err, count = 0;
+	srq_handler handlers[MAX_SESSIONS];
+	unsigned char *reply;
+	struct session *s;
+	(void) endi;
+	*actualcnt = 0;
+	pthread_mutex_lock(&lock);
+	s = find_device(id, &err);
+	if (s != NULL && !s->device->present)
+		err = I_ERR_TIMEOUT;
+	else if (s != NULL && (reply = realloc(s->device->reply, s->device->replylen + datalen + 1)) == NULL)
+		err = I_ERR_NOMEM;
+	if (!err) {
+		memcpy(reply + s->device->replylen, buf, datalen);
+		s->device->reply = reply;
+		s->device->replylen += datalen;
+		*actualcnt = datalen;
+		for (i = 0; i < MAX_SESSIONS; i++)
+			if (sessions[i].used && sessions[i].device == s->device && sessions[i].handler != NULL)
+				handlers[count++] = sessions[i].handler;
+		s->device->srq = s->device->srq || count > 0;
+	}
+	pthread_mutex_unlock(&lock);
+	/* The handlers read the status byte, so they run after the lock is released. */
+	for (i = 0; i < count; i++)
+		handlers[i]();
+	return err ? fail(err) : err;
+}
+
+int iread(int id, unsigned char *buf, unsigned int bufsize, int *reason, unsigned int *actualcnt)
+{
+	int err;
+	unsigned int n = 0;
+	struct device *d;
+	struct session *s;
+	*reason = 0;
+	pthread_mutex_lock(&lock);
+	s = find_device(id, &err);
+	if (s != NULL && s->device->replylen == 0)
+		err = I_ERR_TIMEOUT;
+	if (!err) {
+		d = s->device;
+		n = bufsize < d->replylen ? bufsize : d->replylen;
+		memcpy(buf, d->reply, n);
+		memmove(d->reply, d->reply + n, d->replylen - n);
+		d->replylen -= n;
+		*reason = d->replylen == 0 ? I_TERM_END : I_TERM_MAXCNT;
+	}
+	*actualcnt = n;
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int ireadstb(int id, unsigned char *stb)
+{
+	int err;
+	struct session *s;
+	pthread_mutex_lock(&lock);
+	s = find_device(id, &err);
+	if (s != NULL && !s->device->present)
+		err = I_ERR_TIMEOUT;
+	if (!err) {
+		*stb = (s->device->replylen > 0 ? STB_MAV : 0) | (s->device->srq ? STB_RQS : 0);
+		s->device->srq = 0;
+	}
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int iclear(int id)
+{
+	int err;
+	struct session *s;
+	pthread_mutex_lock(&lock);
+	s = find_device(id, &err);
+	if (s != NULL)
+		s->device->replylen = 0;
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int iremote(int id)
+{
+	int err;
+	pthread_mutex_lock(&lock);
+	find_device(id, &err);
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int itimeout(int id, int tval)
+{
+	int err = I_ERR_NOERROR;
+	struct session *s;
+	pthread_mutex_lock(&lock);
+	s = find(id);
+	if (s == NULL)
+		err = I_ERR_BADID;
+	else
+		s->timeout = tval;
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int igettimeout(int id, int *tval)
+{
+	int err = I_ERR_NOERROR;
+	struct session *s;
+	pthread_mutex_lock(&lock);
+	s = find(id);
+	if (s == NULL)
+		err = I_ERR_BADID;
+	else
+		*tval = s->timeout;
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int ionsrq(int id, srq_handler proc)
+{
+	int err = I_ERR_NOERROR;
+	struct session *s;
+	pthread_mutex_lock(&lock);
+	s = find(id);
+	if (s == NULL)
+		err = I_ERR_BADID;
+	else
+		s->handler = proc;
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int igetlu(int id, int *lu)
+{
+	int err = I_ERR_NOERROR;
+	struct session *s;
+	pthread_mutex_lock(&lock);
+	s = find(id);
+	if (s == NULL)
+		err = I_ERR_BADID;
+	else
+		*lu = interfaces[s->interface].logical_unit;
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
+}
+
+int igetluinfo(int lu, struct lu_info *info)
+{
+	int i;
+	for (i = 0; i < INTERFACE_COUNT; i++) {
+		if (interfaces[i].logical_unit == lu) {
+			memset(info, 0, sizeof(*info));
+			info->logical_unit = lu;
+			strncpy(info->symname, interfaces[i].name, sizeof(info->symname) - 1);
+			strncpy(info->cardname, interfaces[i].cardname, sizeof(info->cardname) - 1);
+			strncpy(info->visaname, interfaces[i].visaname, sizeof(info->visaname) - 1);
+			return I_ERR_NOERROR;
+		}
+	}
+	return fail(I_ERR_INVLU);
+}
+
+int igeterrno(void)
+{
+	return last_error;
+}
+
+const char *igeterrstr(int code)
+{
+	switch (code) {
+	case I_ERR_NOERROR: return "No error";
+	case I_ERR_BADID: return "Invalid session id";
+	case I_ERR_BADADDR: return "Bad address";
+	case I_ERR_NOTSUPP: return "Operation not supported on an interface session";
+	case I_ERR_NOMEM: return "Out of sessions or memory";
+	case I_ERR_INVLU: return "Invalid logical unit";
+	case I_ERR_TIMEOUT: return "Timeout occurred";
+	default: return "Unknown error";
+	}
+}
