@@ -43,7 +43,7 @@ namespace Bus.Tests
 		[Fact]
 		public void MissingOrNilPartLoadsAsDefault() {
 			BusConfiguration loaded = Load("<BusConfiguration xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">"
-				+ "<Gpib><GpibInterface xsi:nil=\"true\" /></Gpib><LanTcpip xsi:nil=\"true\" /></BusConfiguration>");
+				+ "<Gpib><GpibInterface xsi:nil=\"true\" xmlns=\"Agilent.B1500.Instrumentation.Bus\" /></Gpib><LanTcpip xsi:nil=\"true\" /></BusConfiguration>");
 
 			Assert.Equal("gpib0", loaded.Gpib.GpibInterface.SymbolicName);
 			Assert.Equal("usb0", loaded.Usb488.Usb488Interface.SymbolicName);
