@@ -86,20 +86,28 @@ static int fail(int code)
 	return code;
 }
 
-/* The session of an id, or NULL; call with the lock held. */
-static struct session *find(int id)
+/* Takes the lock and finds the session of an id; *err tells why there is none. */
+static struct session *begin(int id, int *err)
 {
-	if (id < 1 || id > MAX_SESSIONS || !sessions[id - 1].used)
-		return NULL;
-	return &sessions[id - 1];
+	pthread_mutex_lock(&lock);
+	*err = id < 1 || id > MAX_SESSIONS || !sessions[id - 1].used ? I_ERR_BADID : I_ERR_NOERROR;
+	return *err ? NULL : &sessions[id - 1];
 }
 
-/* The device session of an id, or NULL with *err set; call with the lock held. */
-static struct session *find_device(int id, int *err)
+/* Like begin, for the calls that need a device session. */
+static struct session *begin_device(int id, int *err)
 {
-	struct session *s = find(id);
-	*err = s == NULL ? I_ERR_BADID : s->device == NULL ? I_ERR_NOTSUPP : I_ERR_NOERROR;
+	struct session *s = begin(id, err);
+	if (s != NULL && s->device == NULL)
+		*err = I_ERR_NOTSUPP;
 	return *err ? NULL : s;
+}
+
+/* Releases the lock and returns the error, which igeterrno then reports. */
+static int end(int err)
+{
+	pthread_mutex_unlock(&lock);
+	return err ? fail(err) : err;
 }
 
 static int listed(const char *address)
@@ -140,6 +148,7 @@ int iopen(const char *addr)
 	size_t n;
 	struct device *d = NULL;
 	for (i = 0; i < INTERFACE_COUNT; i++) {
+		/* The interface's name alone (strchr also finds the closing NUL), or followed by ',' or '['. */
 		n = strlen(interfaces[i].name);
 		if (strncasecmp(addr, interfaces[i].name, n) == 0 && strchr(",[", addr[n]) != NULL) {
 			intf = i;
@@ -155,32 +164,26 @@ int iopen(const char *addr)
 		err = I_ERR_NOMEM;
 	else
 		sessions[id - 1] = (struct session) { 1, intf, d, 10000, NULL };
-	pthread_mutex_unlock(&lock);
-	return err ? (fail(err), 0) : id;
+	return end(err) ? 0 : id;
 }
 
 int iclose(int id)
 {
-	int err = I_ERR_NOERROR;
-	pthread_mutex_lock(&lock);
-	if (find(id) == NULL)
-		err = I_ERR_BADID;
-	else
-		sessions[id - 1].used = 0;
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	int err;
+	struct session *s = begin(id, &err);
+	if (s != NULL)
+		s->used = 0;
+	return end(err);
 }
 
 int iwrite(int id, const unsigned char *buf, unsigned int datalen, int endi, unsigned int *actualcnt)
 {
 	int i, err, count = 0;
 	srq_handler handlers[MAX_SESSIONS];
-	unsigned char *reply;
-	struct session *s;
+	unsigned char *reply = NULL;
+	struct session *s = begin_device(id, &err);
 	(void) endi;
 	*actualcnt = 0;
-	pthread_mutex_lock(&lock);
-	s = find_device(id, &err);
 	if (s != NULL && !s->device->present)
 		err = I_ERR_TIMEOUT;
 	else if (s != NULL && (reply = realloc(s->device->reply, s->device->replylen + datalen + 1)) == NULL)
@@ -195,26 +198,23 @@ int iwrite(int id, const unsigned char *buf, unsigned int datalen, int endi, uns
 				handlers[count++] = sessions[i].handler;
 		s->device->srq = s->device->srq || count > 0;
 	}
-	pthread_mutex_unlock(&lock);
+	err = end(err);
 	/* The handlers read the status byte, so they run after the lock is released. */
 	for (i = 0; i < count; i++)
 		handlers[i]();
-	return err ? fail(err) : err;
+	return err;
 }
 
 int iread(int id, unsigned char *buf, unsigned int bufsize, int *reason, unsigned int *actualcnt)
 {
 	int err;
 	unsigned int n = 0;
-	struct device *d;
-	struct session *s;
+	struct session *s = begin_device(id, &err);
+	struct device *d = s != NULL ? s->device : NULL;
 	*reason = 0;
-	pthread_mutex_lock(&lock);
-	s = find_device(id, &err);
-	if (s != NULL && s->device->replylen == 0)
+	if (d != NULL && d->replylen == 0)
 		err = I_ERR_TIMEOUT;
 	if (!err) {
-		d = s->device;
 		n = bufsize < d->replylen ? bufsize : d->replylen;
 		memcpy(buf, d->reply, n);
 		memmove(d->reply, d->reply + n, d->replylen - n);
@@ -222,101 +222,72 @@ int iread(int id, unsigned char *buf, unsigned int bufsize, int *reason, unsigne
 		*reason = d->replylen == 0 ? I_TERM_END : I_TERM_MAXCNT;
 	}
 	*actualcnt = n;
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	return end(err);
 }
 
 int ireadstb(int id, unsigned char *stb)
 {
 	int err;
-	struct session *s;
-	pthread_mutex_lock(&lock);
-	s = find_device(id, &err);
+	struct session *s = begin_device(id, &err);
 	if (s != NULL && !s->device->present)
 		err = I_ERR_TIMEOUT;
 	if (!err) {
 		*stb = (s->device->replylen > 0 ? STB_MAV : 0) | (s->device->srq ? STB_RQS : 0);
 		s->device->srq = 0;
 	}
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	return end(err);
 }
 
 int iclear(int id)
 {
 	int err;
-	struct session *s;
-	pthread_mutex_lock(&lock);
-	s = find_device(id, &err);
+	struct session *s = begin_device(id, &err);
 	if (s != NULL)
 		s->device->replylen = 0;
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	return end(err);
 }
 
 int iremote(int id)
 {
 	int err;
-	pthread_mutex_lock(&lock);
-	find_device(id, &err);
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	begin_device(id, &err);
+	return end(err);
 }
 
 int itimeout(int id, int tval)
 {
-	int err = I_ERR_NOERROR;
-	struct session *s;
-	pthread_mutex_lock(&lock);
-	s = find(id);
-	if (s == NULL)
-		err = I_ERR_BADID;
-	else
+	int err;
+	struct session *s = begin(id, &err);
+	if (s != NULL)
 		s->timeout = tval;
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	return end(err);
 }
 
 int igettimeout(int id, int *tval)
 {
-	int err = I_ERR_NOERROR;
-	struct session *s;
-	pthread_mutex_lock(&lock);
-	s = find(id);
-	if (s == NULL)
-		err = I_ERR_BADID;
-	else
+	int err;
+	struct session *s = begin(id, &err);
+	if (s != NULL)
 		*tval = s->timeout;
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	return end(err);
 }
 
 int ionsrq(int id, srq_handler proc)
 {
-	int err = I_ERR_NOERROR;
-	struct session *s;
-	pthread_mutex_lock(&lock);
-	s = find(id);
-	if (s == NULL)
-		err = I_ERR_BADID;
-	else
+	int err;
+	struct session *s = begin(id, &err);
+	if (s != NULL)
 		s->handler = proc;
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	return end(err);
 }
 
 int igetlu(int id, int *lu)
 {
-	int err = I_ERR_NOERROR;
-	struct session *s;
-	pthread_mutex_lock(&lock);
-	s = find(id);
-	if (s == NULL)
-		err = I_ERR_BADID;
-	else
+	int err;
+	struct session *s = begin(id, &err);
+	if (s != NULL)
 		*lu = interfaces[s->interface].logical_unit;
-	pthread_mutex_unlock(&lock);
-	return err ? fail(err) : err;
+	return end(err);
 }
 
 int igetluinfo(int lu, struct lu_info *info)
