@@ -41,9 +41,10 @@ namespace Bus.Tests
 		}
 
 		[Fact]
-		public void MissingOrNilPartLoadsAsDefault() {
-			BusConfiguration loaded = Load("<BusConfiguration xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">"
-				+ "<Gpib><GpibInterface xsi:nil=\"true\" xmlns=\"Agilent.B1500.Instrumentation.Bus\" /></Gpib><LanTcpip xsi:nil=\"true\" /></BusConfiguration>");
+		public void MissingOrNullPartIsTheDefault() {
+			BusConfiguration loaded = Load("<BusConfiguration><Gpib /></BusConfiguration>");
+			loaded.LanTcpip = null;
+			loaded.Gpib.GpibInterface = null;
 
 			Assert.Equal("gpib0", loaded.Gpib.GpibInterface.SymbolicName);
 			Assert.Equal("usb0", loaded.Usb488.Usb488Interface.SymbolicName);
