@@ -52,7 +52,6 @@ namespace Agilent.B1500.Instrumentation.Bus
 			set { this.gpibDevices = new GpibDeviceCollection( value ); }
 		}
 
-		[ XmlIgnore() ]
 		public int AgilentB1500Address {
 			get { return this.agilentB1500Address; }
 			set { agilentB1500Address = (value < 0 ? -1 : value); }

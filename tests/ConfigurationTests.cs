@@ -30,6 +30,7 @@ namespace Bus.Tests
 			configuration.Usb488.AddUsb488Device(configuration.Usb488.Usb488Interface, "2391::4660::MY01::0");
 			configuration.LanTcpip.AddLanDevice(configuration.LanTcpip.LanInterface, "localhost::inst0");
 			configuration.LanTcpip.LanInterface = new GpibInterface("lan1");
+			configuration.Gpib.AgilentB1500Address = 22;
 
 			BusConfiguration loaded = Load(Save(configuration));
 
@@ -38,6 +39,7 @@ namespace Bus.Tests
 			Assert.Equal("usb0", loaded.Usb488.Usb488Devices[0].Usb488Interface.SymbolicName);
 			Assert.Equal("localhost::inst0", loaded.LanTcpip.LanDevices[0].LanIfParameter);
 			Assert.Equal("lan1", loaded.LanTcpip.LanInterface.SymbolicName);
+			Assert.Equal(22, loaded.Gpib.AgilentB1500Address);
 		}
 
 		[Fact]

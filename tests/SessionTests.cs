@@ -131,6 +131,31 @@ namespace Bus.Tests
 		}
 
 		[Fact]
+		public void DirectSiclCallsWorkOnAnOpenSession() {
+			int id = SiclMarshaling.Open("gpib0,17");
+			int intf = SiclMarshaling.GetIntfSess(id);
+			try {
+				uint count = 0;
+				int reason = 0;
+				byte[] read = new byte[2];
+				Assert.Equal(0, SiclMarshaling.FWrite(id, new byte[] { 0x46, 0x31 }, 1, ref count));
+				Assert.Equal(0, SiclMarshaling.FRead(id, read, ref reason, ref count));
+				Assert.Equal(new byte[] { 0x46, 0x31 }, read);
+				Assert.Equal(0, SiclMarshaling.Trigger(id));
+				Assert.Equal(0, SiclMarshaling.Local(id));
+				Assert.Equal(0, SiclMarshaling.SetBuf(id, 1, 256));
+				Assert.Equal(0, SiclMarshaling.SetTerminationCharacter(id, 10));
+				Assert.NotEqual(0, intf);
+				Assert.Equal(0, SiclMarshaling.GpibLlo(intf));
+			}
+			finally {
+				SiclMarshaling.Close(intf);
+				SiclMarshaling.Close(id);
+			}
+			Assert.NotEqual(0, SiclMarshaling.Trigger(id));
+		}
+
+		[Fact]
 		public void InterfaceCardNameComesFromTheDriver() {
 			Assert.Equal("Simulated GPIB card", new GpibInterface("gpib0").InterfaceCardName());
 			Assert.Equal("Simulated LAN client", new GpibInterface().InterfaceCardName("TCPIP0"));

@@ -225,6 +225,17 @@ int iread(int id, unsigned char *buf, unsigned int bufsize, int *reason, unsigne
 	return end(err);
 }
 
+/* Formatted I/O: the loopback device takes and gives the bytes as they are. */
+int ifwrite(int id, const unsigned char *buf, unsigned int datalen, int endi, unsigned int *actualcnt)
+{
+	return iwrite(id, buf, datalen, endi, actualcnt);
+}
+
+int ifread(int id, unsigned char *buf, unsigned int bufsize, int *reason, unsigned int *actualcnt)
+{
+	return iread(id, buf, bufsize, reason, actualcnt);
+}
+
 int ireadstb(int id, unsigned char *stb)
 {
 	int err;
@@ -252,6 +263,51 @@ int iremote(int id)
 	int err;
 	begin_device(id, &err);
 	return end(err);
+}
+
+/* The calls that change nothing on the simulated bus: 0 on an open session. */
+static int open_session(int id)
+{
+	int err;
+	begin(id, &err);
+	return end(err);
+}
+
+int ilocal(int id)
+{
+	return open_session(id);
+}
+
+int itrigger(int id)
+{
+	return open_session(id);
+}
+
+int igpibllo(int id)
+{
+	return open_session(id);
+}
+
+int isetbuf(int id, int mask, int size)
+{
+	(void) mask;
+	(void) size;
+	return open_session(id);
+}
+
+int itermchr(int id, int tchr)
+{
+	(void) tchr;
+	return open_session(id);
+}
+
+/* A new interface session on the interface of the given session. */
+int igetintfsess(int id)
+{
+	int err;
+	struct session *s = begin(id, &err);
+	int intf = s != NULL ? s->interface : 0;
+	return end(err) ? 0 : iopen(interfaces[intf].name);
 }
 
 int itimeout(int id, int tval)
