@@ -230,7 +230,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 		private string MakeSiclAddress()
 		{
 			string[] s_adrs = lanIfParam.Split( new string[]{"::"}, StringSplitOptions.RemoveEmptyEntries ) ;
-			return lanInterface.SymbolicName + "[" + s_adrs[0] + "]:" + s_adrs[1] ;
+			return lanInterface.SymbolicName + "[" + s_adrs[0] + "]" + ( s_adrs.Length > 1 ? ":" + s_adrs[1] : String.Empty ) ;
 		}
 
 		#endregion

@@ -2,13 +2,13 @@ namespace Agilent.B1500.Instrumentation.Bus {
     public class TreatSiclAddress {
         #region Methods
         /// <summary>
-        /// Returns 0 on success, -1 for a non-numeric HiSLIP port, -2 when the HiSLIP parameter
-        /// does not split into exactly two parts.
+        /// Returns 0 on success, -1 for a missing or non-numeric HiSLIP port, -2 when the HiSLIP
+        /// parameter does not split into exactly two parts.
         /// </summary>
         public int CreateLanSiclAddress( string ifSiclName, string ifParam, string sessionType, out string siclAddress ) {
             int status = 0;
             // ifParam is split on "::", so "host::inst0" gives ["host", "inst0"]. Fewer than two
-            // parts makes the index accesses below throw.
+            // parts makes the socket address below throw.
             string[] splitedIfParam = ifParam.Split( new string[]{ "::" }, System.StringSplitOptions.RemoveEmptyEntries );
             siclAddress = string.Empty;
             if ( sessionType.ToUpper().Equals( "SOCKET" ) ) {
@@ -22,6 +22,9 @@ namespace Agilent.B1500.Instrumentation.Bus {
                     // string passes isNumeric.
                     if ( splitedIfParam[1].Contains( "," ) ) {
                         extendedParams = splitedIfParam[1].Split( new string[]{ "," }, System.StringSplitOptions.RemoveEmptyEntries );
+                        if ( extendedParams.Length < 2 ) {
+                            return -1; //port number is missing
+                        }
                         if ( !this.isNumeric( extendedParams[1] ) ) {
                             status = -1; //port number specified is invalid
                         }
@@ -36,8 +39,8 @@ namespace Agilent.B1500.Instrumentation.Bus {
                     status = -2; //HiSLIP address doesn't exist
                 }
             } else {
-                // VXI-11 style address, for example "lan[host]:inst0".
-                siclAddress = ifSiclName + "[" + splitedIfParam[0] + "]:" + splitedIfParam[1];
+                // VXI-11 style address, for example "lan[host]:inst0", or "lan[host]" from "host".
+                siclAddress = ifSiclName + "[" + splitedIfParam[0] + "]" + ( splitedIfParam.Length > 1 ? ":" + splitedIfParam[1] : "" );
             }
             return status;
         }
