@@ -99,7 +99,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 		/// The valid range is MinGpibAddress (0) through MaxGpibAddress (30).
 		/// </summary>
 		int VerifyGpibAddress(int value) {
-			if (value < 0 || value > MaxGpibAddress) {
+			if (value < MinGpibAddress || value > MaxGpibAddress) {
 				throw new GpibAddressOutOfRangeException(this.gpibInterface.SymbolicName, value);
 			}
 			return value;
