@@ -340,7 +340,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 		/// <param name="bSocket">true if instrument connected by socket; otherwise false.</param>
 		/// <since>5.3</since>
 		public LanSiclWrapper( string alias, bool bSocket )
-			: this( alias, 2 * 1000, bSocket ) { }
+			: this( alias, Default.Timeout, bSocket ) { }
 
 		/// <summary>Opens the specified alias as a pointer of Ethernet SICL communication.</summary>
 		/// <param name="alias">SICL address to open.</param>
@@ -390,12 +390,12 @@ namespace Agilent.B1500.Instrumentation.Bus
 				// The short detection timeout bounds the status-byte read that follows. That read
 				// is the actual check that the instrument answers.
 				int timeout = SiclMarshaling.Timeout( id, detectionTimeout ) ;
-				if ( 0 != timeout ) {
+				if ( SiclMarshaling.NoError != timeout ) {
 					throw new ServiceInterface.LanDeviceNotFoundException( alias, SiclMarshaling.GetErrStr( timeout) ) ;
 				}
 				byte stb = 0 ;
 				int err = SiclMarshaling.ReadStb( id, ref stb ) ;
-				if ( 0 != err ) {
+				if ( SiclMarshaling.NoError != err ) {
 					throw new ServiceInterface.LanDeviceNotFoundException( alias, SiclMarshaling.GetErrStr( err ) ) ;
 				}
 			}

@@ -287,7 +287,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 		/// <param name="alias">USB-488 alias name to open.</param>
 		/// <since>5.3</since>
 		public Usb488SiclWrapper( string alias )
-			: this( alias, 2 * 1000 ) { }
+			: this( alias, Default.Timeout ) { }
 
 		/// <summary>Opens the specified alias as a pointer of USB-488 SICL communication.</summary>
 		/// <param name="alias">SICL address to open.</param>
@@ -319,12 +319,12 @@ namespace Agilent.B1500.Instrumentation.Bus
 			// The open handle is closed on any failure before rethrowing, so it never leaks.
 			try {
 				int timeout = SiclMarshaling.Timeout( id, detectionTimeout ) ;
-				if ( 0 != timeout ) {
+				if ( SiclMarshaling.NoError != timeout ) {
 					throw new ServiceInterface.Usb488DeviceNotFoundException( alias, SiclMarshaling.GetErrStr( timeout) ) ;
 				}
 				byte stb = 0 ;
 				int err = SiclMarshaling.ReadStb( id, ref stb ) ;
-				if ( 0 != err ) {
+				if ( SiclMarshaling.NoError != err ) {
 					throw new ServiceInterface.Usb488DeviceNotFoundException( alias, SiclMarshaling.GetErrStr( err ) ) ;
 				}
 			}
