@@ -126,7 +126,7 @@ namespace Agilent.B1500.Instrumentation.Bus
       uint written = 0;
       // The newline is appended after chronicling, so the history holds the command without its
       // terminator. The text is ASCII encoded, and non-ASCII characters become '?'.
-      this.ThrowOnError( SiclMarshaling.Write( id, System.Text.Encoding.ASCII.GetBytes( value = value + this.newLine ), 1, ref written ) );
+      this.ThrowOnError( SiclMarshaling.Write( id, System.Text.Encoding.ASCII.GetBytes( value + this.newLine ), 1, ref written ) );
 		}
 
     public void Write( byte[] value ) {
@@ -241,8 +241,7 @@ namespace Agilent.B1500.Instrumentation.Bus
           buf[i] = (byte) this.readBuffer.Dequeue();
         }
         // Trims any trailing CR or LF characters, not only one exact terminator sequence.
-        string trimmedString = new string( Encoding.ASCII.GetChars( buf ) ).TrimEnd( this.newLine.ToCharArray() );
-        return trimmedString;
+        return new string( Encoding.ASCII.GetChars( buf ) ).TrimEnd( this.newLine.ToCharArray() );
       }
     }
     #endregion
@@ -289,7 +288,6 @@ namespace Agilent.B1500.Instrumentation.Bus
         return;
       }
       this.srqAsserted( this, new SrqEventArgs( stb ) );
-			return;
 		}
     #endregion
     #region error handling
