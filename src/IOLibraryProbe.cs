@@ -15,8 +15,8 @@ namespace Agilent.B1500.Instrumentation.Bus
             return IOLibrariesProbeFactory.Create().QueryInterfaceSiclName( visaName );
         }
 
-        public static string RetrieveInterfaceSiclAddress( string visaName, string interfacePamam, string sessionType ) {
-            return IOLibrariesProbeFactory.Create().QueryInterfaceSiclAddress( visaName, interfacePamam, sessionType );
+        public static string RetrieveInterfaceSiclAddress( string visaName, string interfaceParam, string sessionType ) {
+            return IOLibrariesProbeFactory.Create().QueryInterfaceSiclAddress( visaName, interfaceParam, sessionType );
         }
 		public static string RetrieveDeviceSiclAddress( string alias ) {
             return IOLibrariesProbeFactory.Create().QueryDeviceSiclAddress( alias );
