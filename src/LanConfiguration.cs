@@ -334,9 +334,9 @@ namespace Agilent.B1500.Instrumentation.Bus
 	{
 		private string alias ;
 
-		/// <summary>Opens the specified alias by real-device with ethenet.
+		/// <summary>Opens the specified alias by real-device with Ethernet.
 		///	A "detectionTimeout" is two second. </summary>
-		/// <param name="alias">Ethenet alias name to open.</param>
+		/// <param name="alias">Ethernet alias name to open.</param>
 		/// <param name="bSocket">true if instrument connected by socket; otherwise false.</param>
 		/// <since>5.3</since>
 		public LanSiclWrapper( string alias, bool bSocket )

@@ -335,7 +335,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 			return id ;
 		}
 
-		/// <summary>She opens the specified alias as a pointer of SICL communication.</summary>
+		/// <summary>Opens the specified alias as a pointer of SICL communication.</summary>
 		/// <param name="alias">USB Serial Number to open.</param>
 		/// <returns>Session handle.</returns>
 		/// <since>5.2</since>
@@ -347,7 +347,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 			catch ( ServiceInterface.Usb488DeviceNotFoundException ) { return OpenByName( ResolveAddress( alias ) ) ; }
 		}
 
-		/// <summary>She opens the specified alias as a pointer of SICL communication.</summary>
+		/// <summary>Opens the specified alias as a pointer of SICL communication.</summary>
 		/// <param name="name">SICL address to open.</param>
 		/// <returns>Session handle.</returns>
 		/// <since>5.2</since>
