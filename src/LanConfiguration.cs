@@ -319,7 +319,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 		/// </summary>
 		public void Add( LanDevice device ) { base.Add( VerifyNotNull( device ) ) ; }
 		public void Remove( LanDevice device ) { base.Remove( device ) ; }
-		public new LanDevice[] ToArray() { return (LanDevice[]) base.ToArray( typeof( LanDevice ) ) ; }
+		public LanDevice[] ToArray() { return (LanDevice[]) base.ToArray( typeof( LanDevice ) ) ; }
 
 		#endregion
 

@@ -267,7 +267,7 @@ namespace Agilent.B1500.Instrumentation.Bus
 		public void Remove( Usb488Device device )
 		{ base.Remove( device ) ; }
 
-		public new Usb488Device[] ToArray()
+		public Usb488Device[] ToArray()
 		{ return (Usb488Device[]) base.ToArray( typeof( Usb488Device ) ) ; }
 
 		#endregion
